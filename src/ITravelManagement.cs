@@ -31,8 +31,9 @@ namespace SoldeVex.PriveBex.Business.TR
 
         /// <summary>
         /// Takes every value, including the amount and the dates, as a string, and returns a string
-        /// result to the caller.
+        /// result to the caller: empty, or the message of the failure. Given callerDb, the entry is
+        /// saved within the caller's transaction.
         /// </summary>
-        string SaveTravelToPayroll(string EmployeeID, string WageType, string startdate, string enddate, string amount, string user, string token);
+        string SaveTravelToPayroll(string EmployeeID, string WageType, string startdate, string enddate, string amount, string user, string token, IDatabase callerDb = null);
     }
 }

@@ -215,8 +215,8 @@ namespace SoldeVex.PriveBex.Business.TR
             result.success = true;
             string date = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
             var whereClauses = new List<WhereClause>();
-            whereClauses.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.LowThan, TargetValue = StartDate });
-            whereClauses.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.HigherThan, TargetValue = StartDate });
+            whereClauses.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.LowThanEqual, TargetValue = StartDate });
+            whereClauses.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.HigherThanEqual, TargetValue = StartDate });
             whereClauses.Add(new WhereClause { FieldName = "EmployeeID", Operator = WhereClauseOperator.Equal, TargetValue = EmployeeID });
 
             var details = db.GetData("PHRPA0003", whereClauses);
@@ -316,7 +316,7 @@ namespace SoldeVex.PriveBex.Business.TR
                     string TravelReason = data.FirstOrDefault()["TravelReason"].ToString();
                     string username = user.UserName;
 
-                    SaveTravelToAttendance(employeeid,startdate, enddate, username, TravelReason);
+                    SaveTravelToAttendance(employeeid,startdate, enddate, username, TravelReason, db);
                 }
             }
             catch (Exception ex)
@@ -352,7 +352,6 @@ namespace SoldeVex.PriveBex.Business.TR
             List<Dictionary<string, object>> deleteDataRows = new List<Dictionary<string, object>>();
 
             try {
-                if (detail.Count() > 0)
                 {
                     var dataDB = new List<WhereClause>();
                     dataDB.Add(new WhereClause { FieldName = "EmployeeID", Operator = WhereClauseOperator.Equal, TargetValue = EmployeeID.ToString() });
@@ -368,7 +367,7 @@ namespace SoldeVex.PriveBex.Business.TR
                     {
                         foreach (Dictionary<string, object> d in detail)
                         {
-                            var jsonValueType = d[column.FieldName] as string;
+                            var jsonValueType = Convert.ToString(d[column.FieldName]);
                            if(jsonValueType == null || jsonValueType == "" )
                                 d[column.FieldName] = 0;
 
@@ -385,7 +384,6 @@ namespace SoldeVex.PriveBex.Business.TR
                         }
                     }
 
-                    if (currentDBData.Count() > detail.Count())
                     {
                         foreach (Dictionary<string, object> d in currentDBData)
                         {
@@ -502,8 +500,6 @@ namespace SoldeVex.PriveBex.Business.TR
                             {
                                 string wt2 = "";
                                 costtype = d["CostType"].ToString();
-                                StartDate = d["StartDate"].ToString();
-                                EndDate = d["EndDate"].ToString();
                                 number = d["Number"].ToString();
                                 amountapp = d["AmountApproval"].ToString();
                                 dataDB.Clear();
@@ -516,11 +512,17 @@ namespace SoldeVex.PriveBex.Business.TR
                                 }
                                 if (wt.ToString() == wt2.ToString())
                                 {
+                                    StartDate = d["StartDate"].ToString();
+                                    EndDate = d["EndDate"].ToString();
                                     total += Convert.ToDecimal(amountapp);
                                 }
                             }
                             if (total > 0)
-                                SaveTravelToPayroll(EmployeeID, wt, StartDate, EndDate, total.ToString(), user.UserName, user.Token);
+                            {
+                                string msg = SaveTravelToPayroll(EmployeeID, wt, StartDate, EndDate, total.ToString(), user.UserName, user.Token, db);
+                                if (msg != string.Empty)
+                                    throw new Exception(msg);
+                            }
                         }
                     }
                 }
@@ -601,11 +603,11 @@ namespace SoldeVex.PriveBex.Business.TR
             return result;
         }
 
-        public string SaveTravelToPayroll(string EmployeeID, string WageType, string startdate, string enddate, string amount,  string user, string token)
+        public string SaveTravelToPayroll(string EmployeeID, string WageType, string startdate, string enddate, string amount,  string user, string token, IDatabase callerDb = null)
         {
             SolreraMessage errorMessage = new SolreraMessage();
-            IDatabase db = DatabaseFactory.Create();
-            InsertData iWA = new InsertData();
+            IDatabase db = callerDb ?? DatabaseFactory.Create();
+            InsertData iWA = new InsertData(callerDb);
             ActionSave actionSave = ActionSave.Edit;
             string msg = string.Empty;
             string tableName = "PHRPA0005";
@@ -645,10 +647,14 @@ namespace SoldeVex.PriveBex.Business.TR
             var payloads = new List<Dictionary<string, object>>();
             payloads.Add(payload);
             iWA.SaveTableData(tableName, payloads, actionSave, forceAction, simulate, token, ref errorMessage);
+            if (errorMessage.type == MessageType.Error)
+            {
+                msg = errorMessage.text;
+            }
             return msg;
         }
 
-        public string SaveTravelToAttendance(string EmployeeID, string StartDate, string EndDate,  string UserID, string TravelReason)
+        public string SaveTravelToAttendance(string EmployeeID, string StartDate, string EndDate,  string UserID, string TravelReason, IDatabase callerDb = null)
         {
             
             string status        = string.Empty;
@@ -658,7 +664,7 @@ namespace SoldeVex.PriveBex.Business.TR
             //Get Connection String
             DataConfigSection section = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             string errorMessage = string.Empty;
-            DbAccess dbAccess = new DbAccess(section.DatabaseType, section.Server, section.Database, section.User, section.Password);
+            DbAccess dbAccess = callerDb == null ? new DbAccess(section.DatabaseType, section.Server, section.Database, section.User, section.Password) : (callerDb as DatabaseBase).Database;
 
             DbParameter[] param = new DbParameter[0];
             DbParameter[] returnValues = new DbParameter[0];
@@ -670,6 +676,10 @@ namespace SoldeVex.PriveBex.Business.TR
             sb.Append(strSQL);
 
             dataList = (List<Dictionary<string, object>>)dbAccess.ExecuteToDictionary(param, ref returnValues, sb.ToString(), ref errorMessage);
+            if (errorMessage != string.Empty)
+            {
+                throw new Exception(errorMessage);
+            }
             status = "A";
 
             return status;

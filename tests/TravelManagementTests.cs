@@ -71,7 +71,7 @@ namespace SoldeVex.PriveBex.Business.TR.Tests
                 Row(employeeId, headerSeq, "Sequence", "1", "CostType", "T-HOTEL", "StartDate", "20260301", "EndDate", "20260303", "Number", "2", "Currency", "IDR",
                     "AmountPlan", "400", "AmountSettlement", "", "AmountApproval", approval),
                 Row(employeeId, headerSeq, "Sequence", "2", "CostType", "T-MEAL", "StartDate", "20260301", "EndDate", "20260303", "Number", "3", "Currency", "IDR",
-                    "AmountPlan", "60", "AmountSettlement", "55", "AmountApproval", "50")
+                    "AmountPlan", "60", "AmountSettlement", "55", "AmountApproval", 50m)
             };
             var errorMessage = new SolreraMessage();
             travel.SaveTravelMaintenance(DatabaseFactory.Create(), header, route, accomodation, cost, true, simulate, Token, ref errorMessage);
@@ -116,6 +116,13 @@ namespace SoldeVex.PriveBex.Business.TR.Tests
 
             Assert.Equal(new[] { "1:Audit again", "2:Second" }, Rows("PHRPA0062", "T-RESAVE").Select(r => r["HeaderSequence"] + ":" + r["TravelReason"]));
             Assert.Equal(new[] { "1:1:Bogor", "2:1:Medan" }, Rows("PHRPA0063", "T-RESAVE").Select(r => r["HeaderSequence"] + ":" + r["Sequence"] + ":" + r["ToCity"]));
+
+            UserData user = UserData.GetByToken(Token);
+            var route = new[] { Row("T-RESAVE", "1", "Sequence", "2", "DepartureDate", "20260302", "FromCity", "Bogor", "ToCity", "Depok") };
+            travel.CRUDTravelRoute(DatabaseFactory.Create(), "T-RESAVE", "1", route, user);
+            Assert.Equal(new[] { "1:2:Depok", "2:1:Medan" }, Rows("PHRPA0063", "T-RESAVE").Select(r => r["HeaderSequence"] + ":" + r["Sequence"] + ":" + r["ToCity"]));
+            travel.CRUDTravelRoute(DatabaseFactory.Create(), "T-RESAVE", "1", new Dictionary<string, object>[0], user);
+            Assert.Equal(new[] { "2:1:Medan" }, Rows("PHRPA0063", "T-RESAVE").Select(r => r["HeaderSequence"] + ":" + r["Sequence"] + ":" + r["ToCity"]));
         }
 
         [Fact]
@@ -138,6 +145,8 @@ namespace SoldeVex.PriveBex.Business.TR.Tests
             Assert.Equal(MessageType.None, Save("T-SIM", "", "Audit", true, "300", "Bandung").type);
             Assert.Empty(Rows("PHRPA0062", "T-SIM"));
             Assert.Empty(Rows("PHRPA0063", "T-SIM"));
+            Assert.Empty(Rows("PHRPA0019", "T-SIM"));
+            Assert.Empty(Rows("PHRPA0005", "T-SIM"));
 
             Save("T-SIM", "", "Audit", false, "300", "Bandung");
             Assert.Equal(MessageType.None, Delete("T-SIM", true).type);
@@ -155,6 +164,7 @@ namespace SoldeVex.PriveBex.Business.TR.Tests
             Assert.Equal(MessageType.Error, errorMessage.type);
             Assert.Contains("abc", errorMessage.text);
             Assert.Empty(Rows("PHRPA0062", "T-FAIL"));
+            Assert.Empty(Rows("PHRPA0019", "T-FAIL"));
         }
 
         [Fact]
@@ -198,6 +208,7 @@ namespace SoldeVex.PriveBex.Business.TR.Tests
 
             var payroll = Assert.Single(Rows("PHRPA0005", "T-PAY"));
             Assert.Equal(new object[] { 250m, "A", "X", "Generate from Travel" }, new[] { "Amount", "Flag", "Overwrite", "Notes" }.Select(k => payroll[k]));
+            Assert.Contains("Amount", travel.SaveTravelToPayroll("T-PAY", "T-W100", "20260301", "20260303", "abc", "tester", Token));
         }
 
         [Fact]
@@ -211,6 +222,7 @@ namespace SoldeVex.PriveBex.Business.TR.Tests
             var days = Rows("PHRPA0019", "T-ATT");
             Assert.Equal(new[] { "20260228", "20260301", "20260302" }, days.Select(r => r["StartDate"].ToString()));
             Assert.All(days, r => Assert.Equal(new object[] { r["StartDate"], "TRV" }, new[] { r["EndDate"], r["AttendanceType"] }));
+            Assert.ThrowsAny<System.Exception>(() => travel.SaveTravelToAttendance("T-ATT-TOO-LONG-EMPLOYEE", "20260301", "20260301", "tester", "Audit"));
         }
     }
 }

@@ -17,7 +17,9 @@ namespace SoldeVex.PriveBex.Data.Access
             { WhereClauseOperator.Equal, "=" },
             { WhereClauseOperator.NotEqual, "<>" },
             { WhereClauseOperator.LowThan, "<" },
-            { WhereClauseOperator.HigherThan, ">" }
+            { WhereClauseOperator.HigherThan, ">" },
+            { WhereClauseOperator.LowThanEqual, "<=" },
+            { WhereClauseOperator.HigherThanEqual, ">=" }
         };
 
         public DatabaseBase(DbAccess database)

@@ -5,7 +5,9 @@ namespace SoldeVex.PriveBex.Data.Core
         Equal,
         NotEqual,
         LowThan,
-        HigherThan
+        HigherThan,
+        LowThanEqual,
+        HigherThanEqual
     }
 
     public class WhereClause

@@ -29,17 +29,33 @@ namespace SoldeVex.PriveBex.HR.SysData
 
     public class InsertData
     {
+        private readonly IDatabase callerDb;
+
         /// <summary>
-        /// Saves the rows on a database and transaction of its own: Edit updates the row whose key
-        /// exists and inserts the others. Simulate rolls back; a failure comes back in errorMessage.
+        /// Given db, saves on the caller's database within the transaction that the caller commits or
+        /// rolls back.
+        /// </summary>
+        public InsertData(IDatabase db = null)
+        {
+            callerDb = db;
+        }
+
+        /// <summary>
+        /// Saves the rows, on the caller's database or else on a database and transaction of its own:
+        /// Edit updates the row whose key exists and inserts the others. Simulate rolls back its own
+        /// transaction; a failure comes back in errorMessage.
         /// </summary>
         public void SaveTableData(string tableName, IEnumerable<Dictionary<string, object>> data, ActionSave actionSave, bool forceAction, bool simulate, string token, ref SolreraMessage errorMessage)
         {
-            IDatabase db = DatabaseFactory.Create();
+            bool ownTransaction = callerDb == null;
+            IDatabase db = callerDb ?? DatabaseFactory.Create();
             (db as DatabaseBase).EnableTransaction = true;
             try
             {
-                (db as DatabaseBase).Database.BeginTransaction();
+                if (ownTransaction)
+                {
+                    (db as DatabaseBase).Database.BeginTransaction();
+                }
                 var dataTable = new SolreraDataTable(db, tableName);
                 dataTable.FieldStructure = db.GetTableStructure(tableName).ToList();
                 List<TableKey> tableKey = db.GetTableKey(tableName).ToList();
@@ -61,11 +77,11 @@ namespace SoldeVex.PriveBex.HR.SysData
                 }
                 dataTable.SaveNonCommit();
 
-                if (simulate)
+                if (ownTransaction && simulate)
                 {
                     (db as DatabaseBase).Database.RollBackTransaction();
                 }
-                else
+                else if (ownTransaction)
                 {
                     (db as DatabaseBase).Database.CommitTransaction();
                 }
@@ -74,11 +90,17 @@ namespace SoldeVex.PriveBex.HR.SysData
             {
                 errorMessage.type = MessageType.Error;
                 errorMessage.text = ex.Message;
-                (db as DatabaseBase).Database.RollBackTransaction();
+                if (ownTransaction)
+                {
+                    (db as DatabaseBase).Database.RollBackTransaction();
+                }
             }
             finally
             {
-                (db as DatabaseBase).Database.CloseTransaction();
+                if (ownTransaction)
+                {
+                    (db as DatabaseBase).Database.CloseTransaction();
+                }
             }
         }
     }
