@@ -334,13 +334,13 @@ namespace SoldeVex.PriveBex.Business.TR
             var whereClauses = new List<WhereClause>();
             whereClauses.Add(new WhereClause { FieldName = "EmployeeID", Operator = WhereClauseOperator.Equal, TargetValue = EmployeeID });
 
-            var loandata = db.GetData("PHRPA0062", columns, whereClauses);
-            if (loandata.Count() > 0)
+            var seqData = db.GetData("PHRPA0062", columns, whereClauses);
+            if (seqData.Count() > 0)
             {
-                Dictionary<string, object> loan = loandata.ElementAt(0);
-                if (!String.IsNullOrWhiteSpace(loan["Seq"].ToString()))
+                Dictionary<string, object> seqRow = seqData.ElementAt(0);
+                if (!String.IsNullOrWhiteSpace(seqRow["Seq"].ToString()))
                 {
-                    Seq = loan["Seq"].ToString();
+                    Seq = seqRow["Seq"].ToString();
                 }
             }
             return Seq;
@@ -566,8 +566,8 @@ namespace SoldeVex.PriveBex.Business.TR
                     var dataCurrency = Cost.Where(a => a["Currency"].ToString() == item);
 
                     decimal TotalPlan = 0, TotalSettlement = 0, TotalApproval = 0;
-                    decimal BalancePlan = 0, BalanceSetlement = 0, BalanceApproval = 0;
-                    decimal plan = 0, settle = 0, approv = 0, balance = 0;
+                    decimal BalanceSettlement = 0, BalanceApproval = 0;
+                    decimal plan = 0, settle = 0, approv = 0;
 
                     foreach (Dictionary<string, object> d in dataCurrency)
                     {
@@ -578,7 +578,6 @@ namespace SoldeVex.PriveBex.Business.TR
                         plan = Convert.ToDecimal(planString);
                         settle = Convert.ToDecimal(settleString);
                         approv = Convert.ToDecimal(approvString);
-                        balance = Convert.ToDecimal(plan - settle);
 
                         TotalPlan = TotalPlan + plan;
                         TotalSettlement = TotalSettlement + settle;
@@ -586,16 +585,16 @@ namespace SoldeVex.PriveBex.Business.TR
 
                     }
 
-                    BalancePlan = TotalPlan - TotalSettlement;
-                    BalanceSetlement = TotalPlan - TotalApproval;
+                    BalanceSettlement = TotalPlan - TotalSettlement;
+                    BalanceApproval = TotalPlan - TotalApproval;
 
                     var dataList = new Dictionary<string, object>();
                     dataList.Add("Currency", item);
                     dataList.Add("TotalPlan", TotalPlan);
                     dataList.Add("TotalSettlement", TotalSettlement);
                     dataList.Add("TotalApproval", TotalApproval);
-                    dataList.Add("BalanceSettlement", BalancePlan);
-                    dataList.Add("BalanceApproval", BalanceSetlement);
+                    dataList.Add("BalanceSettlement", BalanceSettlement);
+                    dataList.Add("BalanceApproval", BalanceApproval);
                     Summary_Cost.Add(dataList);
                 }
                 result.data = Summary_Cost;
