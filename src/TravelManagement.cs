@@ -166,14 +166,14 @@ namespace SoldeVex.PriveBex.Business.TR
 
         public void DeleteAttendance(IDatabase db, IEnumerable<Dictionary<string, object>> header)
         {
-            string woab = "";
+            string attendanceType = "";
             List<WhereClause> whereClauses = new List<WhereClause>();
             whereClauses.Add(new WhereClause { FieldName = "Parameter", Operator = WhereClauseOperator.Equal, TargetValue = "HR_TM_TRAVEL_ATT_TYPE" });
             var gen = db.GetData("PCMEPGENPARAM", whereClauses);
             if (gen.Count() > 0)
             {
                 Dictionary<string, object> g = gen.FirstOrDefault();
-                woab = g["Value2"].ToString();
+                attendanceType = g["Value2"].ToString();
             }
             
             Dictionary<string, object> dHeader = header.FirstOrDefault();
@@ -189,7 +189,7 @@ namespace SoldeVex.PriveBex.Business.TR
                     whereClauses.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.Equal, TargetValue = start });
                     whereClauses.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.Equal, TargetValue = start });
                     whereClauses.Add(new WhereClause { FieldName = "EmployeeID", Operator = WhereClauseOperator.Equal, TargetValue = dHeader["EmployeeID"].ToString() });
-                    whereClauses.Add(new WhereClause { FieldName = "AttendanceType", Operator = WhereClauseOperator.Equal, TargetValue = woab });
+                    whereClauses.Add(new WhereClause { FieldName = "AttendanceType", Operator = WhereClauseOperator.Equal, TargetValue = attendanceType });
 
                     var details = db.GetData("PHRPA0019", whereClauses);
                     var data2 = new SolreraDataTable(db, "PHRPA0019");
@@ -353,11 +353,11 @@ namespace SoldeVex.PriveBex.Business.TR
 
             try {
                 {
-                    var dataDB = new List<WhereClause>();
-                    dataDB.Add(new WhereClause { FieldName = "EmployeeID", Operator = WhereClauseOperator.Equal, TargetValue = EmployeeID.ToString() });
-                    dataDB.Add(new WhereClause { FieldName = "HeaderSequence", Operator = WhereClauseOperator.Equal, TargetValue = HeaderSeq.ToString() });
+                    var whereClauses = new List<WhereClause>();
+                    whereClauses.Add(new WhereClause { FieldName = "EmployeeID", Operator = WhereClauseOperator.Equal, TargetValue = EmployeeID });
+                    whereClauses.Add(new WhereClause { FieldName = "HeaderSequence", Operator = WhereClauseOperator.Equal, TargetValue = HeaderSeq });
 
-                    var currentDBData = db.GetData(tableName, dataDB);
+                    var currentDBData = db.GetData(tableName, whereClauses);
 
                     var dataTable = new SolreraDataTable(db, tableName);
                     List<TableStructure> tableStructure = dataTable.FieldStructure = db.GetTableStructure(tableName).ToList();
@@ -367,8 +367,8 @@ namespace SoldeVex.PriveBex.Business.TR
                     {
                         foreach (Dictionary<string, object> d in detail)
                         {
-                            var jsonValueType = Convert.ToString(d[column.FieldName]);
-                           if(jsonValueType == null || jsonValueType == "" )
+                            var value = Convert.ToString(d[column.FieldName]);
+                           if(value == null || value == "" )
                                 d[column.FieldName] = 0;
 
                         }
@@ -484,9 +484,9 @@ namespace SoldeVex.PriveBex.Business.TR
                     if (tableName == "PHRPA0065")
                     {
                         /// get wagetype from master type
-                        dataDB.Clear();
-                        dataDB.Add(new WhereClause { FieldName = "Wagetype", Operator = WhereClauseOperator.NotEqual, TargetValue = "" });
-                        var wagetype = db.GetData("PHRTVCOSTYP", dataDB);
+                        whereClauses.Clear();
+                        whereClauses.Add(new WhereClause { FieldName = "Wagetype", Operator = WhereClauseOperator.NotEqual, TargetValue = "" });
+                        var wagetype = db.GetData("PHRTVCOSTYP", whereClauses);
                         foreach (Dictionary<string, object> w in wagetype)
                         {
                             string wt = w["Wagetype"].ToString();
@@ -502,10 +502,10 @@ namespace SoldeVex.PriveBex.Business.TR
                                 costtype = d["CostType"].ToString();
                                 number = d["Number"].ToString();
                                 amountapp = d["AmountApproval"].ToString();
-                                dataDB.Clear();
-                                dataDB.Add(new WhereClause { FieldName = "CostType", Operator = WhereClauseOperator.Equal, TargetValue = costtype.ToString() });
-                                dataDB.Add(new WhereClause { FieldName = "Wagetype", Operator = WhereClauseOperator.NotEqual, TargetValue = "" });
-                                var TVWagetype = db.GetData("PHRTVCOSTYP", dataDB);
+                                whereClauses.Clear();
+                                whereClauses.Add(new WhereClause { FieldName = "CostType", Operator = WhereClauseOperator.Equal, TargetValue = costtype });
+                                whereClauses.Add(new WhereClause { FieldName = "Wagetype", Operator = WhereClauseOperator.NotEqual, TargetValue = "" });
+                                var TVWagetype = db.GetData("PHRTVCOSTYP", whereClauses);
                                 if (TVWagetype.Count() > 0)
                                 {
                                     wt2 = TVWagetype.FirstOrDefault()["Wagetype"].ToString();
@@ -606,7 +606,7 @@ namespace SoldeVex.PriveBex.Business.TR
         {
             SolreraMessage errorMessage = new SolreraMessage();
             IDatabase db = callerDb ?? DatabaseFactory.Create();
-            InsertData iWA = new InsertData(callerDb);
+            InsertData insertData = new InsertData(callerDb);
             ActionSave actionSave = ActionSave.Edit;
             string msg = string.Empty;
             string tableName = "PHRPA0005";
@@ -645,7 +645,7 @@ namespace SoldeVex.PriveBex.Business.TR
 
             var payloads = new List<Dictionary<string, object>>();
             payloads.Add(payload);
-            iWA.SaveTableData(tableName, payloads, actionSave, forceAction, simulate, token, ref errorMessage);
+            insertData.SaveTableData(tableName, payloads, actionSave, forceAction, simulate, token, ref errorMessage);
             if (errorMessage.type == MessageType.Error)
             {
                 msg = errorMessage.text;
