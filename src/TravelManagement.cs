@@ -9,7 +9,6 @@ namespace SoldeVex.PriveBex.Business.TR
     using SoldeVex.PriveBex.Data.Core;
     using SoldeVex.PriveBex.Data.Element;
     using SoldeVex.PriveBex.Core.Application.Message;
-    using System.Text;
     using SoldeVex.PriveBex.HR.SysData;
     
     public class TravelManagement : ITravelManagement
@@ -103,7 +102,6 @@ namespace SoldeVex.PriveBex.Business.TR
                 {
                     var dataTable = new SolreraDataTable(db, "PHRPA0062");
                     List<TableStructure> tableStructure = dataTable.FieldStructure = db.GetTableStructure("PHRPA0062").ToList();
-                    List<TableKey> tableKey = db.GetTableKey("PHRPA0062").ToList();
                     if ((dataTable.DeleteDataRows) != null)
                         (dataTable.DeleteDataRows).Clear();
 
@@ -118,7 +116,6 @@ namespace SoldeVex.PriveBex.Business.TR
                 {
                     var dataTable2 = new SolreraDataTable(db, "PHRPA0063");
                     List<TableStructure> tableStructure = dataTable2.FieldStructure = db.GetTableStructure("PHRPA0063").ToList();
-                    List<TableKey> tableKey = db.GetTableKey("PHRPA0063").ToList();
                     if ((dataTable2.DeleteDataRows) != null)
                         (dataTable2.DeleteDataRows).Clear();
 
@@ -133,7 +130,6 @@ namespace SoldeVex.PriveBex.Business.TR
                 {
                     var dataTable3 = new SolreraDataTable(db, "PHRPA0064");
                     List<TableStructure> tableStructure = dataTable3.FieldStructure = db.GetTableStructure("PHRPA0064").ToList();
-                    List<TableKey> tableKey = db.GetTableKey("PHRPA0064").ToList();
                     if ((dataTable3.DeleteDataRows) != null)
                         (dataTable3.DeleteDataRows).Clear();
 
@@ -148,7 +144,6 @@ namespace SoldeVex.PriveBex.Business.TR
                 {
                     var dataTable4 = new SolreraDataTable(db, "PHRPA0065");
                     List<TableStructure> tableStructure = dataTable4.FieldStructure = db.GetTableStructure("PHRPA0065").ToList();
-                    List<TableKey> tableKey = db.GetTableKey("PHRPA0065").ToList();
                     if ((dataTable4.DeleteDataRows) != null)
                         (dataTable4.DeleteDataRows).Clear();
 
@@ -194,7 +189,6 @@ namespace SoldeVex.PriveBex.Business.TR
                     var details = db.GetData("PHRPA0019", whereClauses);
                     var data2 = new SolreraDataTable(db, "PHRPA0019");
                     List<TableStructure> tableStructure2 = data2.FieldStructure = db.GetTableStructure("PHRPA0019").ToList();
-                    List<TableKey> tableKey2 = db.GetTableKey("PHRPA0019").ToList();
                     data2.DeleteDataRows = details.ToList();
                     data2.SaveNonCommit();
 
@@ -213,7 +207,6 @@ namespace SoldeVex.PriveBex.Business.TR
             SolreraResult result = new SolreraResult();
 
             result.success = true;
-            string date = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
             var whereClauses = new List<WhereClause>();
             whereClauses.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.LowThanEqual, TargetValue = StartDate });
             whereClauses.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.HigherThanEqual, TargetValue = StartDate });
@@ -361,7 +354,6 @@ namespace SoldeVex.PriveBex.Business.TR
 
                     var dataTable = new SolreraDataTable(db, tableName);
                     List<TableStructure> tableStructure = dataTable.FieldStructure = db.GetTableStructure(tableName).ToList();
-                    List<TableKey> tableKey = db.GetTableKey(tableName).ToList();
 
                     foreach (TableStructure column in tableStructure.Where(a => a.FieldDataType == DataType.Decimal))
                     {
@@ -494,13 +486,11 @@ namespace SoldeVex.PriveBex.Business.TR
                             string costtype = "";
                             string StartDate = "";
                             string EndDate = "";
-                            string number = "";
                             string amountapp = "";
                             foreach (Dictionary<string, object> d in detail)
                             {
                                 string wt2 = "";
                                 costtype = d["CostType"].ToString();
-                                number = d["Number"].ToString();
                                 amountapp = d["AmountApproval"].ToString();
                                 whereClauses.Clear();
                                 whereClauses.Add(new WhereClause { FieldName = "CostType", Operator = WhereClauseOperator.Equal, TargetValue = costtype });
@@ -510,7 +500,7 @@ namespace SoldeVex.PriveBex.Business.TR
                                 {
                                     wt2 = TVWagetype.FirstOrDefault()["Wagetype"].ToString();
                                 }
-                                if (wt.ToString() == wt2.ToString())
+                                if (wt == wt2)
                                 {
                                     StartDate = d["StartDate"].ToString();
                                     EndDate = d["EndDate"].ToString();
@@ -657,9 +647,7 @@ namespace SoldeVex.PriveBex.Business.TR
         {
             
             string status        = string.Empty;
-            string message          = string.Empty;
 
-            IDatabase db = DatabaseFactory.Create();
             //Get Connection String
             DataConfigSection section = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             string errorMessage = string.Empty;
@@ -668,13 +656,9 @@ namespace SoldeVex.PriveBex.Business.TR
             DbParameter[] param = new DbParameter[0];
             DbParameter[] returnValues = new DbParameter[0];
             
-            StringBuilder sb = new StringBuilder();
-            IEnumerable<Dictionary<string, object>> dataList = new List<Dictionary<string, object>>();
-
             string strSQL = string.Format("EXECUTE PTVSAVETRAVELTOATTENDANCE '" + EscapeSqlLiteral(EmployeeID) + "', '" + EscapeSqlLiteral(StartDate) + "', '" + EscapeSqlLiteral(EndDate) + "', '" + EscapeSqlLiteral(TravelReason) + "', '" + EscapeSqlLiteral(UserID) + "' ");
-            sb.Append(strSQL);
 
-            dataList = (List<Dictionary<string, object>>)dbAccess.ExecuteToDictionary(param, ref returnValues, sb.ToString(), ref errorMessage);
+            dbAccess.ExecuteToDictionary(param, ref returnValues, strSQL, ref errorMessage);
             if (errorMessage != string.Empty)
             {
                 throw new Exception(errorMessage);
